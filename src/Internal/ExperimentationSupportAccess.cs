@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using torneTec.SystemDesk.Components.BasicUserInterfaces;
 using torneTec.SystemDesk.Components.SimulatorControl.Messages;
 using torneTec.SystemDesk.Core;
 using torneTec.Veos.Common.Components;

@@ -4,14 +4,11 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
 	using System.Linq;
-	using torneTec.SystemDesk.Application;
 	using torneTec.SystemDesk.Components.SimulatorControl.Exceptions;
 	using torneTec.SystemDesk.Components.SimulatorControl.Messages;
 	using torneTec.SystemDesk.Core;
 	using torneTec.SystemDesk.Entities;
 	using torneTec.SystemDesk.Entities.EntityFoundation.Core;
-	using torneTec.SystemDesk.Entities.EntityFoundation.Loader;
-	using torneTec.SystemDesk.Entities.ExtensionInformation.Simulations;
 	using torneTec.SystemDesk.Entities.Simulations;
 	using torneTec.SystemDesk.Entities.Simulations.Utilities;
 	using torneTec.SystemDesk.Entities.SoftwareSystems;
@@ -19,10 +16,6 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 	using torneTec.SystemDesk.Entities.SoftwareSystems.InterfaceElements;
 	using torneTec.SystemDesk.Entities.SoftwareSystems.InternalBehaviour;
 	using torneTec.SystemDesk.Entities.SoftwareSystems.Variables;
-	using torneTec.SystemDesk.Entities.SoftwareSystems.Operations;
-	using torneTec.SystemDesk.Entities.SoftwareSystems.Xsd;
-	using torneTec.SystemDesk.Plugins.ImportExport.AutosarExport;
-	using torneTec.SystemDesk.Plugins.ImportExport.AutosarExport.AutosarExtensions;
 	using torneTec.Veos.Common.Components.DataLogger;
 	using torneTec.Veos.Common.Components.ExperimentationSupport;
 	using torneTec.Veos.Common.Libraries.ExperimentationSupportTypes;

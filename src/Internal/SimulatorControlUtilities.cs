@@ -27,7 +27,7 @@ using torneTec.Veos.Common.Libraries.WcfTypes;
 using torneTec.SystemDesk.Components.SimulatorControl.Properties;
 using torneTec.Veos.Common.Libraries.BuilderTypes;
 using torneTec.SystemDesk.Entities.Simulations.EntityWrapper.Utilities;
-using Telerik.OpenAccess;
+using StimulusVariable = torneTec.SystemDesk.Entities.Simulations.StimulusVariable;
 
 /// <summary>
 /// The torneTec SystemDesk namespace.

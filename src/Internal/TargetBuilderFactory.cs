@@ -18,7 +18,6 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
     using torneTec.SystemDesk.Entities.Simulations.Utilities;
     using torneTec.SystemDesk.Entities.SoftwareSystems.Implementation;
     using torneTec.SystemDesk.Entities.SoftwareSystems.SoftwareComponent;
-    using torneTec.SystemDesk.Entities.SoftwareSystems.TreeNodes;
     using torneTec.SystemDesk.Entities.Systems;
     using torneTec.SystemDesk.Entities.Topology;
     using torneTec.SystemDesk.ImportExport.AutosarExport.Internal;
@@ -32,7 +31,6 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
     using torneTec.Veos.Common.Libraries.BuilderTypes.IO;
     using torneTec.Veos.Common.Libraries.VeosCore.ComponentFoundation;
     using torneTec.Veos.Common.Libraries.VeosTypes;
-    using torneTec.Veos.Common.Libraries.VeosTypes.Persistence;
 
     internal static class TargetBuilderFactory
     {

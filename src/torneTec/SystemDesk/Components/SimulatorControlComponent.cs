@@ -8,14 +8,13 @@ using torneTec.SystemDesk.Entities.Simulations;
 using torneTec.SystemDesk.Entities.Simulations.Utilities;
 using torneTec.SystemDesk.Entities.Systems;
 using torneTec.SystemDesk.Entities.SoftwareSystems;
-using torneTec.SystemDesk.Components.PreferenceManager;
 
 using torneTec.SystemDesk.Components.SimulatorControl.Internal;
-using torneTec.SystemDesk.Components.ContainerManagement;
 using torneTec.SystemDesk.Components.Pool;
 using torneTec.SystemDesk.Components.StimulationCodeGenerator;
 
 using Properties = torneTec.SystemDesk.Components.SimulatorControl.Properties;
+using SoftwareComponent = torneTec.SystemDesk.Entities.SoftwareSystems.SoftwareComponent;
 
 namespace torneTec.SystemDesk.Components
 {
