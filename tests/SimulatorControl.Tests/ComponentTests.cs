@@ -1,5 +1,4 @@
 using torneTec.SystemDesk.Components;
-using torneTec.SystemDesk.HostStandIn;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,11 +10,10 @@ namespace SimulatorControl.Tests
         [Fact]
         public void ComponentPublishesTheSimulatorControlService()
         {
-            var host = new ComponentHost();
-            host.Load(new SimulatorControlComponent());
-
-            Assert.IsAssignableFrom<ISimulatorControl>(host.GetService(typeof(ISimulatorControl)));
-            host.Shutdown();
+            using (var test = new TestHost())
+            {
+                Assert.IsAssignableFrom<ISimulatorControl>(test.SimulatorControl);
+            }
         }
     }
 }

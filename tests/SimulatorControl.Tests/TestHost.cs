@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using torneTec.Common.MessageHandler;
+using torneTec.SystemDesk.Components;
+using torneTec.SystemDesk.Core;
+using torneTec.SystemDesk.Entities.Projects;
+using torneTec.SystemDesk.Entities.Simulations;
+using torneTec.SystemDesk.HostStandIn;
+
+namespace SimulatorControl.Tests
+{
+    /// <summary>
+    /// The component loaded by the host stand-in, with the example's project opened in a fresh folder.
+    /// </summary>
+    public sealed class TestHost : IDisposable
+    {
+        public TestHost()
+        {
+            MessageForwarder.Clear();
+            Host = new ComponentHost();
+            Host.Load(new SimulatorControlComponent());
+            Project = global::Host.SampleProject.Create(Path.Combine(Path.GetTempPath(), "SimulatorControlTests", Guid.NewGuid().ToString("N")));
+            Host.OpenProject(Project);
+        }
+
+        public ComponentHost Host { get; private set; }
+
+        public Project Project { get; private set; }
+
+        public ISimulatorControl SimulatorControl
+        {
+            get { return (ISimulatorControl)Host.GetService(typeof(ISimulatorControl)); }
+        }
+
+        public Experiment Experiment
+        {
+            get { return Project.GetActiveExperiment(); }
+        }
+
+        /// <summary>
+        /// The texts of all messages in the host's message tree, depth first.
+        /// </summary>
+        public IList<string> MessageTexts
+        {
+            get { return MessageForwarder.RootMessages.SelectMany(Flatten).Select(m => m.GetMessageText(CultureInfo.InvariantCulture)).ToList(); }
+        }
+
+        public void Dispose()
+        {
+            Host.Shutdown();
+            MessageForwarder.Clear();
+        }
+
+        private static IEnumerable<IMessage> Flatten(IMessage message)
+        {
+            return new[] { message }.Concat(message.Children.SelectMany(Flatten));
+        }
+    }
+}
