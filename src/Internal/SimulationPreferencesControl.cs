@@ -449,7 +449,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			// busMessageLogCheckBox
 			// 
 			this.busMessageLogCheckBox.AutoSize = true;
-			this.busMessageLogCheckBox.DataBindings.Add(new System.Windows.Forms.Binding("CheckState", this.simulatorPreferencesBindingSource, "GenerateBusMessageLog", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
+			this.busMessageLogCheckBox.DataBindings.Add(new System.Windows.Forms.Binding("Checked", this.simulatorPreferencesBindingSource, "GenerateBusMessageLog", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
 			this.busMessageLogCheckBox.Location = new System.Drawing.Point(154, 42);
 			this.busMessageLogCheckBox.Name = "busMessageLogCheckBox";
 			this.busMessageLogCheckBox.Size = new System.Drawing.Size(197, 17);
@@ -515,7 +515,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			// keepAllOldResultsCheckbox
 			// 
 			this.keepAllOldResultsCheckbox.AutoSize = true;
-			this.keepAllOldResultsCheckbox.DataBindings.Add(new System.Windows.Forms.Binding("CheckState", this.simulatorPreferencesBindingSource, "KeepAllResults", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
+			this.keepAllOldResultsCheckbox.DataBindings.Add(new System.Windows.Forms.Binding("Checked", this.simulatorPreferencesBindingSource, "KeepAllResults", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
 			this.keepAllOldResultsCheckbox.Location = new System.Drawing.Point(154, 45);
 			this.keepAllOldResultsCheckbox.Name = "keepAllOldResultsCheckbox";
 			this.keepAllOldResultsCheckbox.Size = new System.Drawing.Size(114, 17);
@@ -725,7 +725,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			// attachDebuggerCheckBox
 			// 
 			this.attachDebuggerCheckBox.AutoSize = true;
-			this.attachDebuggerCheckBox.DataBindings.Add(new System.Windows.Forms.Binding("CheckState", this.simulatorPreferencesBindingSource, "AttachDebuggerAtSimulationStart", true));
+			this.attachDebuggerCheckBox.DataBindings.Add(new System.Windows.Forms.Binding("Checked", this.simulatorPreferencesBindingSource, "AttachDebuggerAtSimulationStart", true));
 			this.attachDebuggerCheckBox.Location = new System.Drawing.Point(153, 19);
 			this.attachDebuggerCheckBox.Name = "attachDebuggerCheckBox";
 			this.attachDebuggerCheckBox.Size = new System.Drawing.Size(189, 17);

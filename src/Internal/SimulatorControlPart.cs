@@ -479,9 +479,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
         {
             get
             {
-                // TimeSpan.Milliseconds is only the milliseconds component (0 to 999), not the
-                // total; an interval of 1.5 s gives 500.
-                return SimulationAccess.CyclicEventTimer.CyclicEventInterval.Milliseconds;
+                return (int)SimulationAccess.CyclicEventTimer.CyclicEventInterval.TotalMilliseconds;
             }
         }
 
@@ -898,11 +896,8 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
                         messageHelper = MessageForwarder.CreateMessageHelper(setRootContextAndReturnMessage);
                         SimulationOutput.WriteLine(messageHelper.MessageText);
                     }
-                }
 
-                // When the license check fails, simulationObject may still be the caller's
-                // argument while the queue stays empty, so this branch then reports
-                // NoSimulationEnabledMessage rather than returning null.
+                // Still behind the licence check: an empty queue reports NoSimulationEnabledMessage.
                 if (simulationObject != null)
                 {
                     if (simulationsQueue.Count > 0)
@@ -934,6 +929,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
                         messageHelper = MessageForwarder.CreateMessageHelper(setRootContextAndReturnMessage);
                         SimulationOutput.WriteLine(messageHelper.MessageText);
                     }
+                }
                 }
             }
             finally

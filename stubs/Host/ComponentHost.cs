@@ -57,6 +57,14 @@ namespace torneTec.SystemDesk.HostStandIn
             project.Open();
         }
 
+        // An experiment the host creates in the open project is initialized, as those of a loaded project are.
+        public Entities.Simulations.Experiment AddExperiment(Entities.Systems.SystemValue system, string name)
+        {
+            var experiment = system.AddNewExperiment(name);
+            Entities.Simulations.Experiment.RaiseInitializeExperiment(experiment);
+            return experiment;
+        }
+
         public void CloseProject()
         {
             ProjectManager.RaiseProjectClosed();

@@ -44,7 +44,7 @@ namespace torneTec.SystemDesk.HostStandIn
             Page = page;
             Text = page.Title;
             Width = 640;
-            Height = 480;
+            ClientSize = new System.Drawing.Size(ClientSize.Width, page.Height + 36); // room for the whole page above the buttons
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 36 };
             buttons.Controls.Add(NewButton("Help", Help, page.HelpButtonEnabled));
             buttons.Controls.Add(NewButton("Apply", Apply, true));

@@ -191,10 +191,10 @@ namespace torneTec.SystemDesk.Core
 {
     public static class EnvironmentManager
     {
-        // The stand-in application root is the folder of the stand-in assembly, which ships BswPlugins/ beside it.
+        // The stand-in application root is the folder the stand-in assembly was loaded from (not a shadow copy), which ships BswPlugins/ beside it.
         public static string ApplicationRoot
         {
-            get { return Path.GetDirectoryName(typeof(EnvironmentManager).Assembly.Location); }
+            get { return Path.GetDirectoryName(new Uri(typeof(EnvironmentManager).Assembly.CodeBase).LocalPath); }
         }
     }
 }

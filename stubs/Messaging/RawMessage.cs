@@ -64,10 +64,14 @@ namespace torneTec.SystemDesk.Core
             parameters.Add(text);
         }
 
+        // The link infos of the linked parameters, in order.
+        public IList<string> Links { get; } = new List<string>();
+
         // A link cannot be followed on the console, so a linked parameter shows its text only.
         public void AddParameter(string text, string linkInfo)
         {
             parameters.Add(text);
+            Links.Add(linkInfo);
         }
 
         public MessageHelper.SubmittedMessageAdapter Submit()

@@ -21,19 +21,21 @@ using torneTec.Veos.Common.Libraries.VeosTypes;
 
 namespace torneTec.Veos.Common.Components.SystemBuilder
 {
+    // One enum for the builder's states and those the component publishes (SystemBuildState): a state of
+    // the builder shares its value with the published one it means, so the component can map both.
     public enum BuildState
     {
-        Undefined = 0,
-        Ready,
-        Running,
-        Aborted,
-        Passed,
         NotBuilt,
         Cancel,
         Success,
         Warning,
         Failure,
-        Skipped
+        Skipped,
+        Running,
+        Undefined = NotBuilt,
+        Ready = NotBuilt,
+        Aborted = Cancel,
+        Passed = Success
     }
 
     public interface ITargetSimulationModule
@@ -162,7 +164,7 @@ namespace torneTec.Veos.Common.Components.SystemBuilder
         public string Description { get; set; }
         public string TargetDirectory { get; set; }
         public bool EnableLogging { get; set; }
-        public BuildState State { get; private set; }
+        public BuildState State { get; internal set; }
         internal bool StopRequested { get; private set; }
 
         public IVpuBuilder AddNewVpuBuilder(string containerFilePath, Guid vpuId)
@@ -343,7 +345,8 @@ namespace torneTec.Veos.Common.Components.SystemBuilder
             }
             catch (Exception e)
             {
-                State = BuildState.Failure;
+                // A failed VPU fails the system build it belongs to.
+                State = owner.State = BuildState.Failure;
                 GenerationError?.Invoke(this, e);
                 throw;
             }
@@ -451,7 +454,7 @@ namespace torneTec.Veos.Common.Libraries.BuilderTypes.Messages
         public bool SuppressMessageForwarding { get; set; }
         public bool InterceptRegularMessages { get; set; }
 
-        internal void Submit(object sender, OffSimRawMessage message)
+        public void Submit(object sender, OffSimRawMessage message)
         {
             MessageSubmitted?.Invoke(sender, message);
             if (!SuppressMessageForwarding)
@@ -460,7 +463,7 @@ namespace torneTec.Veos.Common.Libraries.BuilderTypes.Messages
             }
         }
 
-        internal void RemoveContext(object sender)
+        public void RemoveContext(object sender)
         {
             ContextRemoved?.Invoke(sender);
         }

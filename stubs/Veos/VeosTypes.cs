@@ -42,7 +42,8 @@ namespace torneTec.Veos.Common.Libraries.VeosTypes
 
     public enum OffSimDialogFormat
     {
-        Text
+        Text,
+        MessageBox
     }
 
     public enum OffSimMessageType
@@ -131,7 +132,7 @@ namespace torneTec.Veos.Common.Libraries.VeosCore
     {
         public static event SubmitMessageEventHandler SubmitMessageEvent;
 
-        internal static string Submit(IOffSimRawMessage message, OffSimMessageType messageType)
+        public static string Submit(IOffSimRawMessage message, OffSimMessageType messageType)
         {
             var handler = SubmitMessageEvent;
             return handler == null ? string.Empty : handler(message, messageType);

@@ -120,6 +120,13 @@ namespace torneTec.Veos.Common.Components.ExperimentationSupport
         public ScalingFactory Scalings { get; } = new ScalingFactory();
         public event SubmitMessageEventHandler SubmitMessageEvent;
 
+        // Raises a message of the experimentation support; the subscriber's reply is returned.
+        public string Submit(IOffSimRawMessage message, OffSimMessageType messageType)
+        {
+            var handler = SubmitMessageEvent;
+            return handler == null ? string.Empty : handler(message, messageType);
+        }
+
         // A new application drops the calibratables and stimulus variables of the previous one.
         public void Initialize(string osaFilePath)
         {

@@ -58,5 +58,26 @@ namespace SimulatorControl.Tests
         {
             return new[] { message }.Concat(message.Children.SelectMany(Flatten));
         }
+
+        /// <summary>
+        /// Opens the element's context menu and clicks the entry with that caption.
+        /// </summary>
+        public void Click(object element, string caption)
+        {
+            Host.BarKeeper.ContextMenuHelper.OpenContextMenu(element).Values.First(item => item.Command.Caption == caption).Command.Click();
+        }
+
+        /// <summary>
+        /// GuiCommandHelper makes the Simulate menu, toolbar and status bar once per process; each test host has its
+        /// own bar keeper, so this initializer (run before the constructor loads the component) has them made anew.
+        /// </summary>
+        private readonly bool simulateCommandsRenewed = RenewSimulateCommands();
+
+        private static bool RenewSimulateCommands()
+        {
+            typeof(torneTec.SystemDesk.Components.SimulatorControl.Internal.GuiCommandHelper)
+                .GetField("guiCommandsInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            return true;
+        }
     }
 }

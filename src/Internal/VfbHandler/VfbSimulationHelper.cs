@@ -66,15 +66,13 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal.VfbHandler
         simulatorControlPart.RpBarKeeper.ApplicationWindow.Cursor = Cursors.WaitCursor;
         // The copied architecture is passed as both the architecture and the composition to map,
         // so the whole copy is mapped to the single ECU.
-        CreateVfbSystem(vfbSystem.SoftwareArchitecture, vfbSystem.SoftwareArchitecture, simulatorControlPart.RpOsBuilder);
+        message = CreateVfbSystem(vfbSystem.SoftwareArchitecture, vfbSystem.SoftwareArchitecture, simulatorControlPart.RpOsBuilder);
       }
       finally
       {
         simulatorControlPart.RpBarKeeper.ApplicationWindow.Cursor = Cursors.Default;
       }
 
-      // This is always null here, because the helper returned by CreateVfbSystem is discarded;
-      // only the license path returns a helper.
       return message;
     }
 
@@ -103,14 +101,13 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal.VfbHandler
       try
       {
         simulatorControlPart.RpBarKeeper.ApplicationWindow.Cursor = Cursors.WaitCursor;
-        CreateVfbSystem(vfbSystem.SoftwareArchitecture, composition, simulatorControlPart.RpOsBuilder);
+        messageHelper = CreateVfbSystem(vfbSystem.SoftwareArchitecture, composition, simulatorControlPart.RpOsBuilder);
       }
       finally
       {
         simulatorControlPart.RpBarKeeper.ApplicationWindow.Cursor = Cursors.Default;
       }
 
-      // This is always null, because the result of CreateVfbSystem is discarded.
       return messageHelper;
     }
 
@@ -140,14 +137,13 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal.VfbHandler
       try
       {
         simulatorControlPart.RpBarKeeper.ApplicationWindow.Cursor = Cursors.WaitCursor;
-        CreateVfbSystem(vfbSystem.SoftwareArchitecture, composition, simulatorControlPart.RpOsBuilder);
+        messageHelper = CreateVfbSystem(vfbSystem.SoftwareArchitecture, composition, simulatorControlPart.RpOsBuilder);
       }
       finally
       {
         simulatorControlPart.RpBarKeeper.ApplicationWindow.Cursor = Cursors.Default;
       }
 
-      // This is always null, because the result of CreateVfbSystem is discarded.
       return messageHelper;
     }
 
@@ -203,9 +199,8 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal.VfbHandler
       // add mapping to ECU-instance
       ecuValue.AddMappedSoftwareComponentValue(mapComposition ?? (mapComposition = swArchitecture));
 
-      // This is overwritten by GenerateRunnableSchedule, and later forced to true when the OS
-      // re-import and re-export both succeed, so a false result from the schedule generator can
-      // still end as success.
+      // Set only when the runnable schedule was generated and the OS re-import and re-export both
+      // succeed.
       bool rteSuccessfull = false;
       string rteGenerationException = string.Empty;
 
@@ -246,7 +241,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal.VfbHandler
         sabModuleConfiguration.DefinitionFilename = TargetSwPluginHelper.DefinitionFileNameSimulationBswRelative;
 
         // generating runnable schedule
-        rteSuccessfull = osBuilder.GenerateRunnableSchedule(adt, false);
+        bool scheduleGenerated = osBuilder.GenerateRunnableSchedule(adt, false);
 
         // re-import modified OS container wrapper to check generation
         containerOs = CreateNewOsConfigurationWrapper();
@@ -261,7 +256,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal.VfbHandler
           // export modified values back into the OS Definition
           if (torneTec.SystemDesk.Libraries.EcuConfigurationServices.WrapperEntityImportExport.EntityExport.Export(osModuleConfiguration, containerOs) != torneTec.CmnEcuConfigBaseServices.EnumImportExportResult.Failed)
           {
-            rteSuccessfull = true;
+            rteSuccessfull = scheduleGenerated;
           }
         }
       }
