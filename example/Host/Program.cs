@@ -22,7 +22,12 @@ namespace Host
         {
             var host = new ComponentHost();
             host.Load(new SimulatorControlComponent());
-            var project = SampleProject.Create(Path.Combine(Path.GetTempPath(), "SimulatorControlDemo"));
+            string root = Path.Combine(Path.GetTempPath(), "SimulatorControlDemo");
+            if (Directory.Exists(root))
+            {
+                Directory.Delete(root, true);
+            }
+            var project = SampleProject.Create(root);
             host.OpenProject(project);
             for (int i = 0; i < args.Length; i++)
             {

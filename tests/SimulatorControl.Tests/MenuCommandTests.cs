@@ -126,14 +126,6 @@ namespace SimulatorControl.Tests
             }
         }
 
-        /// <summary>
-        /// A test host; its bar keeper gets the Simulate commands anew (see TestHost).
-        /// </summary>
-        internal static TestHost NewHost()
-        {
-            return new TestHost();
-        }
-
         internal static string EnabledCommands(TestHost test)
         {
             return string.Join("|", test.Host.BarKeeper.Menu.Values.Where(entry => entry.Command != null && entry.Command.Enabled).Select(entry => entry.Command.Caption));

@@ -97,7 +97,7 @@ namespace SimulatorControl.Tests
         // The page is registered once per process with the GUI commands, so the host is made as for those.
         private static void Show(Action<PreferencesDialog, Preferences> act)
         {
-            using (var test = MenuCommandTests.NewHost())
+            using (var test = new TestHost())
             using (var dialog = test.Host.Preferences.CreateDialog("Simulation"))
             {
                 dialog.Show();

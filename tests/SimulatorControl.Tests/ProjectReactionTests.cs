@@ -14,15 +14,6 @@ namespace SimulatorControl.Tests
     /// </summary>
     public class ProjectReactionTests
     {
-        /// <summary>
-        /// A host whose bar keeper gets the Simulate commands (they are created once per process).
-        /// </summary>
-        private static TestHost NewHost()
-        {
-            typeof(GuiCommandHelper).GetField("guiCommandsInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            return new TestHost();
-        }
-
         private static bool Enabled(TestHost test, string command)
         {
             return test.Host.BarKeeper.GuiCommands["SimulatorControl." + command].Enabled;
@@ -42,7 +33,7 @@ namespace SimulatorControl.Tests
         [InlineData(true)]
         public void OpeningAProjectComputesTheRefreshNeedAndSetsTheDownloadCommands(bool changed)
         {
-            using (var test = NewHost())
+            using (var test = new TestHost())
             {
                 test.Host.CloseProject();
                 var project = global::Host.SampleProject.Create(Path.Combine(Path.GetTempPath(), "SimulatorControlTests", Guid.NewGuid().ToString("N")));
@@ -66,7 +57,7 @@ namespace SimulatorControl.Tests
         [InlineData("WorkingDirectory")]
         public void RenamingOrMovingTheSimulationSystemCopiesItsOsaFile(string change)
         {
-            using (var test = NewHost())
+            using (var test = new TestHost())
             {
                 var system = test.Experiment.SimulationSystem;
                 var systemValue = system.OwnerSystemValue;
@@ -100,7 +91,7 @@ namespace SimulatorControl.Tests
         [InlineData(true)]
         public void AnOsaFileChangedOrDeletedOutsideMarksTheSystemAndResetsTheCommands(bool delete)
         {
-            using (var test = NewHost())
+            using (var test = new TestHost())
             {
                 var system = test.Experiment.SimulationSystem;
                 Osa.Write(system, Osa.Vpu(system.Vpus[0].Id, "VpuA", "P1"));
@@ -127,7 +118,7 @@ namespace SimulatorControl.Tests
         [Fact]
         public void ActivatingAnotherExperimentMovesTheSession()
         {
-            using (var test = NewHost())
+            using (var test = new TestHost())
             {
                 var first = test.Experiment;
                 var second = test.Host.AddExperiment(first.OwnerSystemValue, "Second");
@@ -146,7 +137,7 @@ namespace SimulatorControl.Tests
         [Fact]
         public void DeletingTheActiveExperimentActivatesTheFirstOther()
         {
-            using (var test = NewHost())
+            using (var test = new TestHost())
             {
                 var first = test.Experiment;
                 var second = test.Host.AddExperiment(first.OwnerSystemValue, "Second");
@@ -162,7 +153,7 @@ namespace SimulatorControl.Tests
         [Fact]
         public void ClosingTheProjectStopsTheSimulationAndResetsTheToolbar()
         {
-            using (var test = NewHost())
+            using (var test = new TestHost())
             {
                 Osa.Run(test, SimulationAction.Step);
 
@@ -176,7 +167,7 @@ namespace SimulatorControl.Tests
         [Fact]
         public void ShutdownReleasesTheSessionAndTheExperimentEvents()
         {
-            using (var test = NewHost())
+            using (var test = new TestHost())
             {
                 var system = test.Experiment.SimulationSystem;
                 Osa.Write(system, Osa.Vpu(system.Vpus[0].Id, "VpuA", "P1"));

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using torneTec.Common.MessageHandler;
 using torneTec.SystemDesk.Components;
+using torneTec.SystemDesk.Components.SimulatorControl.Internal;
 using torneTec.SystemDesk.Core;
 using torneTec.SystemDesk.Entities.Projects;
 using torneTec.SystemDesk.Entities.Simulations;
@@ -19,6 +21,9 @@ namespace SimulatorControl.Tests
     {
         public TestHost()
         {
+            // GuiCommandHelper makes the Simulate menu, toolbar and status bar once per process; each test host has
+            // its own bar keeper, so they are made anew.
+            typeof(GuiCommandHelper).GetField("guiCommandsInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             MessageForwarder.Clear();
             Host = new ComponentHost();
             Host.Load(new SimulatorControlComponent());
@@ -65,19 +70,6 @@ namespace SimulatorControl.Tests
         public void Click(object element, string caption)
         {
             Host.BarKeeper.ContextMenuHelper.OpenContextMenu(element).Values.First(item => item.Command.Caption == caption).Command.Click();
-        }
-
-        /// <summary>
-        /// GuiCommandHelper makes the Simulate menu, toolbar and status bar once per process; each test host has its
-        /// own bar keeper, so this initializer (run before the constructor loads the component) has them made anew.
-        /// </summary>
-        private readonly bool simulateCommandsRenewed = RenewSimulateCommands();
-
-        private static bool RenewSimulateCommands()
-        {
-            typeof(torneTec.SystemDesk.Components.SimulatorControl.Internal.GuiCommandHelper)
-                .GetField("guiCommandsInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-            return true;
         }
     }
 }
