@@ -141,13 +141,6 @@ namespace torneTec.SystemDesk.Entities.EntityFoundation.Collections
             item.NotifyDeleted += OnItemDeleted;
         }
 
-        protected override void SetItem(int index, T item)
-        {
-            this[index].NotifyDeleted -= OnItemDeleted;
-            base.SetItem(index, item);
-            item.NotifyDeleted += OnItemDeleted;
-        }
-
         protected override void RemoveItem(int index)
         {
             this[index].NotifyDeleted -= OnItemDeleted;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using torneTec.SystemDesk.Entities.EntityFoundation.Core;
 using torneTec.SystemDesk.Entities.Projects;
-using torneTec.SystemDesk.Entities.Simulations;
 using torneTec.SystemDesk.Entities.SoftwareSystems.IdeConfiguration;
 using torneTec.SystemDesk.Entities.Topology;
 using torneTec.Veos.Common.Components.SystemBuilder;

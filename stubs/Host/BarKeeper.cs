@@ -49,19 +49,7 @@ namespace torneTec.SystemDesk.HostStandIn
 
     public class GuiCommand : IGuiCommand
     {
-        public string Name { get; set; }
-
         public string Caption { get; set; }
-
-        public string Tooltip { get; set; }
-
-        public string Description { get; set; }
-
-        public int Order { get; set; }
-
-        public Image Image { get; set; }
-
-        public Keys Shortcut { get; set; }
 
         public bool Enabled { get; set; } = true;
 
@@ -85,19 +73,13 @@ namespace torneTec.SystemDesk.HostStandIn
 
         public IGuiCommand CreateOrGet(string name, string caption, string tooltip, string description, int order, Image icon, Keys shortcut = System.Windows.Forms.Keys.None)
         {
-            return CreateOrGet(name, () => new GuiCommand { Name = name, Caption = caption, Tooltip = tooltip, Description = description, Order = order, Image = icon, Shortcut = shortcut });
+            return CreateOrGet(name, () => new GuiCommand { Caption = caption });
         }
     }
 
-    // A menu entry, toolbar button or context-menu item; Order holds the StandardEntryOrder value for context items.
+    // A menu entry, toolbar button or context-menu item.
     public class MenuEntry
     {
-        public string Name { get; set; }
-
-        public string Caption { get; set; }
-
-        public int Order { get; set; }
-
         public GuiCommand Command { get; set; }
     }
 
@@ -107,12 +89,12 @@ namespace torneTec.SystemDesk.HostStandIn
 
         public void CreateOrGetMainMenuItem(string name, string caption, int order)
         {
-            CreateOrGet(name, () => new MenuEntry { Name = name, Caption = caption, Order = order });
+            CreateOrGet(name, () => new MenuEntry());
         }
 
         public void CreateOrGetStandardMenuItem(string name, int order, IGuiCommand command)
         {
-            CreateOrGet(name, () => new MenuEntry { Name = name, Order = order, Command = command as GuiCommand });
+            CreateOrGet(name, () => new MenuEntry { Command = command as GuiCommand });
         }
     }
 
@@ -120,30 +102,22 @@ namespace torneTec.SystemDesk.HostStandIn
     {
         public IToolbar CreateOrGet(string name, string caption, bool visible, bool docked)
         {
-            return CreateOrGet(name, () => new Toolbar { Name = name, Caption = caption, Visible = visible });
+            return CreateOrGet(name, () => new Toolbar());
         }
     }
 
     public class Toolbar : NamedItems<MenuEntry>, IToolbar, IToolbarButtons
     {
-        public string Name { get; set; }
-
-        public string Caption { get; set; }
-
-        public bool Visible { get; set; }
-
         public IToolbarButtons Buttons => this;
 
         public void CreateOrGetStandardButton(string name, IGuiCommand command, bool showText)
         {
-            CreateOrGet(name, () => new MenuEntry { Name = name, Command = command as GuiCommand });
+            CreateOrGet(name, () => new MenuEntry { Command = command as GuiCommand });
         }
     }
 
     public class TextStrip : ITextStrip
     {
-        public string Name { get; set; }
-
         public bool Visible { get; set; } = true;
 
         public string Text { get; set; }
@@ -151,8 +125,6 @@ namespace torneTec.SystemDesk.HostStandIn
 
     public class StatusProgressBar : IProgressBar
     {
-        public string Name { get; set; }
-
         public int Minimum { get; set; }
 
         public int Maximum { get; set; } = 100;
@@ -172,12 +144,12 @@ namespace torneTec.SystemDesk.HostStandIn
 
         public ITextStrip CreateOrGetTextStrip(string name, int width, int order)
         {
-            return TextStrips.CreateOrGet(name, () => new TextStrip { Name = name });
+            return TextStrips.CreateOrGet(name, () => new TextStrip());
         }
 
         public IProgressBar CreateOrGetProgressBar(string name, int width, int order)
         {
-            return ProgressBars.CreateOrGet(name, () => new StatusProgressBar { Name = name });
+            return ProgressBars.CreateOrGet(name, () => new StatusProgressBar());
         }
     }
 
@@ -185,7 +157,7 @@ namespace torneTec.SystemDesk.HostStandIn
     {
         public void CreateOrGetStandardMenuItem(string name, ContextMenuHelperEnums.StandardEntryOrder order, IGuiCommand command)
         {
-            CreateOrGet(name, () => new MenuEntry { Name = name, Order = (int)order, Command = command as GuiCommand });
+            CreateOrGet(name, () => new MenuEntry { Command = command as GuiCommand });
         }
     }
 

@@ -63,12 +63,12 @@ namespace torneTec.SystemDesk.ComponentFoundation
 
         protected MultiPort CreateMultiPort(string portName, string componentName, string interfaceName)
         {
-            return new MultiPort(portName, null, services);
+            return new MultiPort(null, services);
         }
 
         protected MultiPort CreateMultiPort(string portName, string componentName, Type interfaceType)
         {
-            return new MultiPort(portName, interfaceType, services);
+            return new MultiPort(interfaceType, services);
         }
 
         protected T CreateIncludedComponentPart<T>() where T : new()
@@ -83,14 +83,11 @@ namespace torneTec.SystemDesk.ComponentFoundation
     {
         private readonly IDictionary<Type, object> services;
 
-        public MultiPort(string name, Type interfaceType, IDictionary<Type, object> services)
+        public MultiPort(Type interfaceType, IDictionary<Type, object> services)
         {
-            Name = name;
             InterfaceType = interfaceType;
             this.services = services;
         }
-
-        public string Name { get; }
 
         public Type InterfaceType { get; }
 

@@ -11,8 +11,6 @@ namespace torneTec.SystemDesk.HostStandIn
     {
         public string Name { get; set; }
 
-        public string ToolTip { get; set; }
-
         public ConfigurationBaseControl Control { get; set; }
     }
 
@@ -20,7 +18,7 @@ namespace torneTec.SystemDesk.HostStandIn
     {
         public IPreferenceTreeNode CreateTreeNode(string name, string toolTip, ConfigurationBaseControl control)
         {
-            return new PreferenceTreeNode { Name = name, ToolTip = toolTip, Control = control };
+            return new PreferenceTreeNode { Name = name, Control = control };
         }
     }
 

@@ -130,14 +130,11 @@ namespace torneTec.SystemDesk.Core
             public TreeMessage(RawMessage message, IMessage parent)
             {
                 Text = message.ToString();
-                Severity = message.Severity;
                 Parent = parent;
                 Children = new List<IMessage>();
             }
 
             public string Text { get; private set; }
-
-            public Severity Severity { get; private set; }
 
             public IMessage Parent { get; private set; }
 

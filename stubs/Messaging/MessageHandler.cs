@@ -1,7 +1,6 @@
 // Stand-in for the message handler library (outside this component): message tree interface and its enums.
 using System.Collections.Generic;
 using System.Globalization;
-using torneTec.SystemDesk.Core;
 
 namespace torneTec.Common.MessageHandler
 {
@@ -9,7 +8,6 @@ namespace torneTec.Common.MessageHandler
     {
         IMessage Parent { get; }
         IList<IMessage> Children { get; }
-        Severity Severity { get; }
         bool Displayed { get; }
         string GetMessageText(CultureInfo culture);
     }

@@ -154,10 +154,6 @@ namespace torneTec.SystemDesk.Core.Messages
 
     public class WarningMessage : RawMessage
     {
-        public WarningMessage(string text) : base(Severity.Warning)
-        {
-            AddParameter(text);
-        }
     }
 }
 

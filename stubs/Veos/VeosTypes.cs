@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using torneTec.Common.MessageHandler;
 using torneTec.Common.MessageHandler.MessageService.Types;
-using torneTec.Veos.Common.Components;
 using torneTec.Veos.Common.Components.ExperimentationSupport;
 using torneTec.Veos.Common.Components.SystemBuilder;
 using torneTec.Veos.Common.Libraries.VeosTypes;
@@ -157,18 +156,12 @@ namespace torneTec.Veos.Common.Libraries.VeosCore.ComponentFoundation
                 {
                     try
                     {
-                        component = typeof(T) == typeof(ISystemBuilder) ? new SystemBuilderService()
-                            : typeof(T) == typeof(IExperimentationSupport) ? (object)new ExperimentationSupportService() : null;
+                        // The simulator's components the component asks for: the system builder and the experimentation support.
+                        component = typeof(T) == typeof(ISystemBuilder) ? new SystemBuilderService() : (object)new ExperimentationSupportService();
                     }
                     catch (Exception e)
                     {
                         startupMessages.Add(new OffSimRawMessage(OffSimSeverity.Error, "ComponentContainer", 3, 1, "Unable to start the component " + typeof(T).Name + ": " + e.Message));
-                        return null;
-                    }
-
-                    if (component == null)
-                    {
-                        startupMessages.Add(new OffSimRawMessage(OffSimSeverity.Error, "ComponentContainer", 3, 2, "No component provides " + typeof(T).Name + "."));
                         return null;
                     }
 

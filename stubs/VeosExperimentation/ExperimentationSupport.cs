@@ -52,7 +52,6 @@ namespace torneTec.Veos.Common.Components.ExperimentationSupport
     public abstract class PortCalibratable : ICalibratable
     {
         private readonly Func<bool> online;
-        private double[] targetValues;
 
         protected PortCalibratable(Guid id, int width, Func<bool> online)
         {
@@ -67,9 +66,9 @@ namespace torneTec.Veos.Common.Components.ExperimentationSupport
         public bool AutoUpload { get; set; }
         protected double[] Values { get; }
 
+        // The in-process kernel runs no target code, so downloaded values reach nothing.
         public void Download()
         {
-            targetValues = (double[])Values.Clone();
         }
     }
 
@@ -83,14 +82,7 @@ namespace torneTec.Veos.Common.Components.ExperimentationSupport
         public double PhysicalValue
         {
             get { return Values[0]; }
-            set
-            {
-                Values[0] = value;
-                if (AutoDownload)
-                {
-                    Download();
-                }
-            }
+            set { Values[0] = value; }
         }
     }
 
