@@ -20,6 +20,7 @@ namespace Host
         [STAThread]
         public static void Main(string[] args)
         {
+            Application.ThreadException += (sender, e) => Console.WriteLine("  refused: " + e.Exception.Message.Split('\n')[0]);
             var host = new ComponentHost();
             host.Load(new SimulatorControlComponent());
             string root = Path.Combine(Path.GetTempPath(), "SimulatorControlDemo");
@@ -66,7 +67,9 @@ namespace Host
                         {
                             string[] pair = args[++i].Split(new[] { '=' }, 2);
                             Control field = dialog.Page.Controls.Find(pair[0], true).First();
-                            if (field is CheckBox box) box.Checked = bool.Parse(pair[1]); else field.Text = pair[1];
+                            // Typed through the dialog's message loop, as a host hands on what a user types: what a control's event throws there is reported
+                            // through Application.ThreadException, as .NET's loop does (Mono's would keep it in the unread result) and the run goes on.
+                            dialog.BeginInvoke((Action)(() => { try { if (field is CheckBox box) box.Checked = bool.Parse(pair[1]); else field.Text = pair[1]; } catch (Exception e) { Application.OnThreadException(e); } }));
                         }
                         for (int t = 0; t < 30; t++)
                         {

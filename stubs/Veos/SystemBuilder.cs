@@ -197,9 +197,10 @@ namespace torneTec.Veos.Common.Components.SystemBuilder
             }
         }
 
+        // The builder hands its output over as text, each line with its line end.
         internal static void Output(string line)
         {
-            BuilderCore.Default.OutputMethod?.Invoke(line);
+            BuilderCore.Default.OutputMethod?.Invoke(line + Environment.NewLine);
         }
 
         internal void Submit(OffSimSeverity severity, int code, string text, MessageContextKind context = MessageContextKind.Plain)

@@ -177,7 +177,7 @@ namespace SimulatorControl.Tests
                 Assert.Contains("[VpuA] compiling " + Path.Combine(sources, "App.c"), output);
                 Assert.DoesNotContain("Std_Types.h", output);
                 Assert.Contains("[VpuA] compiling " + Path.Combine(Path.GetFullPath(vpuA.WorkingDirectory), "StimVars_VpuA.c"), output);
-                Assert.Contains("[VpuA] importing configuration AUTOSAR", output);
+                Assert.Contains(Environment.NewLine + "[VpuA] importing configuration AUTOSAR" + Environment.NewLine + "[VpuA] linking into ", output);
                 Assert.Single(test.Experiment.GeneratedStimulusVariables);
             }
         }
