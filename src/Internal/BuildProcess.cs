@@ -180,7 +180,8 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
                     experimentBuild.IsBuildProcessRunning = true;
                     SimulationSystemAccess.CreatePathToOsaFile(experimentBuild.OwnerSystemValue);
 
-                    // Register the SystemBuilder instance with the current SystemDesk session
+                    // Close the session on the OSA file while the builder writes it; it is
+                    // registered again when the build ends or fails.
                     SimulationSystemAccess.DeRegisterSession();
 
                     // The events are connected right before Build starts. The catch block
@@ -230,13 +231,13 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
                         SimulationOutput.WriteLine();
                         SimulationOutput.WriteLine(
                             "Unable to build AUTOSAR system. See message browser or SystemDesk log-file for further details.");
-
-                        GuiCommandHelper.ResetGuiCommandsForStartSimulation();
-                        GuiCommandHelper.SetGuiCommandsForStartBuild();
-
-                        // Clears the part's build-running state so another build can be started.
-                        simulatorControlPart.SetBuildDone();
                     }
+
+                    // Also without an experiment, the commands leave the build-started state and
+                    // the part's build-running state is cleared, so another build can be started.
+                    GuiCommandHelper.ResetGuiCommandsForStartSimulation();
+                    GuiCommandHelper.SetGuiCommandsForStartBuild();
+                    simulatorControlPart.SetBuildDone();
 
                     ApplicationStateManager.GetInstance().RequestSimulatorState(SimulatorStateEnum.Ready);
                     SystemBuilderAccess.DisconnectEvents();

@@ -75,8 +75,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
         /// </summary>
         private void StopInternal(bool invokeCyclicNotificationAtEnd)
         {
-            // The flag ends the loop of a thread that keeps running after its reference is
-            // dropped.
+            // The flag, and the dropped reference, end the loop of a thread that keeps running.
             stopCyclicEventTimer = true;// Required for Aborted Cyclic time
             if (simulationTimerThread != null)
             {
@@ -140,7 +139,9 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
         {
             try
             {
-                while (!stopCyclicEventTimer)
+                // A thread that Start has replaced ends as well, though the flag was reset for
+                // its successor.
+                while (!stopCyclicEventTimer && simulationTimerThread == Thread.CurrentThread)
                 {
                     // Sleeping first means the first notification comes one interval after Start.
                     Thread.Sleep(cyclicEventInterval);

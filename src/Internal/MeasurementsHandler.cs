@@ -98,6 +98,9 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 				// The dictionary indexer throws KeyNotFoundException if the owner's id has no
 				// origin folder in the map.
 				Measurement measurement = GetMeasurement(poolMeasurements, resultMeasurement, copyToOriginFolderMap[resultMeasurement.Owner.Id]);
+				// Messages and the target symbol name use the result measurement itself when no pool
+				// measurement matches.
+				Measurement poolOrResultMeasurement = measurement ?? resultMeasurement;
 
 				if (resultMeasurement.SimulationVariableType == SimulationVariableType.RawMeasurement)
 				{
@@ -107,9 +110,9 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 					}
 					else
 					{
-						NoReferenceFromSimulationEntityToTargetMessage noReferenceFromSimEntityToTargMsg = new NoReferenceFromSimulationEntityToTargetMessage(measurement.Name, MessageForwarder.EncodeParameterLinkInfo("entity", measurement));
+						NoReferenceFromSimulationEntityToTargetMessage noReferenceFromSimEntityToTargMsg = new NoReferenceFromSimulationEntityToTargetMessage(poolOrResultMeasurement.Name, MessageForwarder.EncodeParameterLinkInfo("entity", poolOrResultMeasurement));
 						MessageForwarder.Submit(noReferenceFromSimEntityToTargMsg);
-						throw new SimulatorInitializationException(@"No reference from Raw-Measurement to DataType for Measurement: " + measurement.Name);
+						throw new SimulatorInitializationException(@"No reference from Raw-Measurement to DataType for Measurement: " + poolOrResultMeasurement.Name);
 					}
 				}
 				else if (resultMeasurement.SimulationVariableType == SimulationVariableType.RemoteRawMeasurement)
@@ -127,9 +130,9 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 					}
 					else
 					{
-						NoReferenceFromSimulationEntityToTargetMessage message = new NoReferenceFromSimulationEntityToTargetMessage(measurement.Name, MessageForwarder.EncodeParameterLinkInfo("entity", measurement));
+						NoReferenceFromSimulationEntityToTargetMessage message = new NoReferenceFromSimulationEntityToTargetMessage(poolOrResultMeasurement.Name, MessageForwarder.EncodeParameterLinkInfo("entity", poolOrResultMeasurement));
 						MessageForwarder.Submit(message);
-						throw new SimulatorInitializationException(@"No reference from Measurement to DataElementValue for Measurement: " + measurement.Name);
+						throw new SimulatorInitializationException(@"No reference from Measurement to DataElementValue for Measurement: " + poolOrResultMeasurement.Name);
 					}
 
 					localChoosenDataType = dataElementValue.DataType;
@@ -143,9 +146,9 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 					}
 					else
 					{
-						NoReferenceFromSimulationEntityToTargetMessage message = new NoReferenceFromSimulationEntityToTargetMessage(measurement.Name, MessageForwarder.EncodeParameterLinkInfo("entity", measurement));
+						NoReferenceFromSimulationEntityToTargetMessage message = new NoReferenceFromSimulationEntityToTargetMessage(poolOrResultMeasurement.Name, MessageForwarder.EncodeParameterLinkInfo("entity", poolOrResultMeasurement));
 						MessageForwarder.Submit(message);
-						throw new SimulatorInitializationException(@"No weak reference from Measurement " + measurement.Name + @" to InterRunnableVariable.");
+						throw new SimulatorInitializationException(@"No weak reference from Measurement " + poolOrResultMeasurement.Name + @" to InterRunnableVariable.");
 					}
 
 					localChoosenDataType = interRunnableVariableValue.DataType;
@@ -159,9 +162,9 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 					}
 					else
 					{
-						NoReferenceFromSimulationEntityToTargetMessage message = new NoReferenceFromSimulationEntityToTargetMessage(measurement.Name, MessageForwarder.EncodeParameterLinkInfo("entity", measurement));
+						NoReferenceFromSimulationEntityToTargetMessage message = new NoReferenceFromSimulationEntityToTargetMessage(poolOrResultMeasurement.Name, MessageForwarder.EncodeParameterLinkInfo("entity", poolOrResultMeasurement));
 						MessageForwarder.Submit(message);
-						throw new SimulatorInitializationException(@"No weak reference from Measurement " + measurement.Name + @" to OperationArgument.");
+						throw new SimulatorInitializationException(@"No weak reference from Measurement " + poolOrResultMeasurement.Name + @" to OperationArgument.");
 					}
 
 					localChoosenDataType = argumentValue.DataType;
@@ -177,8 +180,8 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 				// the pool measurement after it has been determined there.
 				if (resultMeasurement.SimulationVariableType != SimulationVariableType.RawMeasurement)
 				{
-					SimulatorControlUtilities.DetermineTargetSymbolName(measurement);
-					resultMeasurement.TargetSymbolName = measurement.TargetSymbolName;
+					SimulatorControlUtilities.DetermineTargetSymbolName(poolOrResultMeasurement);
+					resultMeasurement.TargetSymbolName = poolOrResultMeasurement.TargetSymbolName;
 				}
 
 				IExtendedVariableDescriptor variableDescriptor = null;

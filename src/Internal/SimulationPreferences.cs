@@ -457,7 +457,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
             instance.realTimeSimulation = SimulationPreferences.realTimeSimulationDefault;
             instance.realTimeAccelerationFactor = SimulationPreferences.realTimeAccelerationFactorDefault;
             instance.realTimePlotterWindow = SimulationPreferences.realTimePlotterWindowDefault;
-            // The debugger-attach flag is not reset to its default here.
+            instance.attachDebuggerAtSimulationStart = attachDebuggerAtSimulationStartDefault;
             instance.generateBusMessageLog = generateBusMessageLogDefault;
             instance.stepTime = stepTimeDefault;
         }

@@ -30,10 +30,6 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 
     public override void Initialize()
     {
-      // Binding and UpdateControl below change text box contents. That raises TextChanged, which
-      // runs OnValueChanged and can set this flag again after it is cleared here.
-      this.rpPreferenceManager.PreferencesModified = false;
-
       this.dataLoggerBufferSize = SimulationPreferences.DataLoggerBufferSize;
       this.numberOfOldResults = SimulationPreferences.NumberOfOldSimulationResults;
       this.keepAllResults = SimulationPreferences.KeepAllOldResults;
@@ -51,6 +47,10 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 
       this.errorProvider1.Clear();
       this.errorProvider1.UpdateBinding();
+
+      // Binding and UpdateControl above change text box contents. That raises TextChanged, which
+      // runs OnValueChanged and sets this flag, so it is cleared only after them.
+      this.rpPreferenceManager.PreferencesModified = false;
     }
 
     public override void Ok()

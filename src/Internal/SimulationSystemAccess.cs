@@ -561,10 +561,11 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
                 PilCommunicationPortEnum pilPort = (PilCommunicationPortEnum)(serialPort - 1);
                 externalVpu.PilCommunicationPort = pilPort;
             }
-            else
+            else if (externalVpu.StoAreSynchronToOsaFile)
             {
-                // When the values are not synchronous, drift and offset are set to zero and the
-                // communication port is left as it is.
+                // A file without a configuration gives a synchronous VPU zero drift and offset,
+                // and the communication port is left as it is. The values of a VPU that is not
+                // synchronous are the user's and stay unchanged.
                 externalVpu.TrySetDrift(0.0);
                 externalVpu.TrySetOffset(0.0);
             }

@@ -197,14 +197,15 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal {
                 // "_1", "_2" and so on tried, up to "_1024". For example, if "Name" and "Name_1"
                 // are taken, the result becomes "Name_2".
                 if(!activeResult.TrySetName(resultName)) {
+                    bool nameSet;
                     do {
                         resultCounter++;
-                    } while(!activeResult.TrySetName(resultName + "_" + resultCounter) && resultCounter < 1024u);
+                        nameSet = activeResult.TrySetName(resultName + "_" + resultCounter);
+                    } while(!nameSet && resultCounter < 1024u);
 
                     // The loop stops either on a successful TrySetName or when the counter reaches
-                    // 1024, so a counter of 1024 here still throws even if the last attempt
-                    // ("_1024") succeeded.
-                    if(resultCounter == 1024u) {
+                    // 1024; only when the last attempt failed too is the name not set.
+                    if(!nameSet) {
                         throw new SimulatorInitializationException("Unable to set result name.");
                     }
                 }
@@ -255,13 +256,10 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal {
                     }
                 }
                 
-                // Swallow OutOfMemoryException, rethrow all other exceptions.
-                if(!(ex is OutOfMemoryException)) {
-                    // Rethrowing with "throw ex" resets the stack trace to this method. An
-                    // OutOfMemoryException leaves the method normally, so activeResult may be null
-                    // or a partly prepared result and the caller must cope with both.
-                    throw ex;
-                }
+                // Every exception is rethrown, so the caller never goes on with a partly prepared
+                // result whose store was removed above. Rethrowing with "throw ex" resets the
+                // stack trace to this method.
+                throw ex;
             }
         }
 
@@ -409,9 +407,12 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal {
             ExperimentationSupportAccess.DataLoggerInstance.AutomaticCleanUp = !keepAllOldResults;
             ExperimentationSupportAccess.DataLoggerInstance.MaximumNumberOfOldResults = SimulationPreferences.NumberOfOldSimulationResults;
 
-            ExperimentationSupportAccess.DataLoggerInstance.PrepareSimulation(simulation.Id);
-
-            ExperimentationSupportAccess.DataLoggerInstance.OnResultStoreDeleted -= OnResultStoreDeleted;
+            try {
+                ExperimentationSupportAccess.DataLoggerInstance.PrepareSimulation(simulation.Id);
+            }
+            finally {
+                ExperimentationSupportAccess.DataLoggerInstance.OnResultStoreDeleted -= OnResultStoreDeleted;
+            }
         }
 
 

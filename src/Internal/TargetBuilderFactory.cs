@@ -229,10 +229,10 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
             // Stimulation code is generated only if all of these hold: there is an ECU
             // configuration, a generator is set, stimulus variables are defined, and the RTE runs
             // in simulation-and-stimulation mode. The mode warning appears only when code size
-            // information is off.
+            // information is off; when it is on, its incompatibility is reported instead.
             if (vpu.EcuConfiguration != null && RpStimulationCodeGenerator != null && RpStimulationCodeGenerator.HasStimulusVariablesDefined(vpu) && RteCodeGenerationSimulationAndStimulationModeEnabled(vpu, true, !(vpu.GenerateCodesizeInformation)))
             {
-                if (vpu.EnableCodeCoverage)
+                if (vpu.GenerateCodesizeInformation)
                 {
                     var message = new CodeSizeInformationNotCompatibleWithRteTraceOptionMessage(vpu.Name, MessageForwarder.EncodeParameterLinkInfo("entity", vpu));
                     message.Submit();

@@ -90,8 +90,8 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
         internal static IModule CreateModuleWrapper(string definitionFilename, string definitionReference,
                                                    System.Type moduleWrapperType, XmlDocument moduleConfiguration)
         {
-            // Only the existence check uses the resolved absolute path; the generator below still
-            // receives the name as the caller passed it.
+            // The existence check and the generator below both use the name resolved against the
+            // application root, so the working directory plays no part.
             if (!File.Exists(GetAbsolutDefinitionFileName(definitionFilename)))
             {
                 throw new FileNotFoundException("Could not find the definition file: " +
@@ -101,7 +101,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
             List<IMessage> messages;
 
             // No module manager is passed, so the wrapper is created detached from any manager.
-            IModule module = WrapperGenerator.CreateNewModuleClass(definitionFilename, definitionReference,
+            IModule module = WrapperGenerator.CreateNewModuleClass(GetAbsolutDefinitionFileName(definitionFilename), definitionReference,
                                                                    moduleWrapperType, (ModuleManager) null, out messages);
 
             int numberOfFailedSources = 0;

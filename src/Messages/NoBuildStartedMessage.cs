@@ -16,7 +16,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Messages
     public NoBuildStartedMessage()
       : base(Severity.Error)
     {
-      // Error code 12 of sub-module 1000 in this module's range, with no parameters.
+      // Error code 13 of sub-module 1000 in this module's range, with no parameters.
       ModuleName = "SimulatorControl";
       MainModuleNumber = 98;
       SubModuleNumber = 1000;

@@ -8,7 +8,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Messages
         /// Creates an instance of NoCompilerSpecifiedWarningMessage.
         /// </summary>
         public NoCompilerSpecifiedWarningMessage(string compilerName, string vpu, string linkInfo) :
-            base(Severity.Information)
+            base(Severity.Warning)
         {
             this.ModuleName = "SimulatorControl";
             this.MainModuleNumber = 98;

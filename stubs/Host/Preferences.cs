@@ -28,7 +28,7 @@ namespace torneTec.SystemDesk.HostStandIn
 
         public IPreferenceTreeNodeList TreeNodeList { get; } = new PreferenceTreeNodeList();
 
-        // Opens the page registered under nodeName (Initialize runs); the caller shows it with Show() or ShowDialog(), or drives it directly.
+        // Opens the page registered under nodeName; the caller shows it with Show() or ShowDialog(), which initializes the page.
         public PreferencesDialog CreateDialog(string nodeName)
         {
             return new PreferencesDialog(TreeNodeList.OfType<PreferenceTreeNode>().First(n => n.Name == nodeName).Control);
@@ -51,10 +51,16 @@ namespace torneTec.SystemDesk.HostStandIn
             page.Dock = DockStyle.Fill;
             Controls.Add(page);
             Controls.Add(buttons);
-            page.Initialize();
         }
 
         public ConfigurationBaseControl Page { get; }
+
+        // The page is initialized as it is shown, with its controls created.
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            Page.Initialize();
+        }
 
         public void Ok()
         {

@@ -67,7 +67,8 @@ namespace torneTec.CmnEcuConfigBaseServices
         public static IModule CreateNewModuleClass(string definitionFilename, string definitionReference, Type moduleWrapperType, ModuleManager manager, out List<IMessage> messages)
         {
             messages = new List<IMessage>();
-            string path = Path.Combine(EnvironmentManager.ApplicationRoot, definitionFilename);
+            // The name is opened as given, so a relative one is taken from the working directory.
+            string path = Path.GetFullPath(definitionFilename);
             XmlElement definition;
             if (!File.Exists(path))
             {

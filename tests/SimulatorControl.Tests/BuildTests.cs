@@ -100,6 +100,7 @@ namespace SimulatorControl.Tests
                 Assert.Equal(defaultTsm.CompilerName, builder.BuildSettings.CompilerName);
                 Assert.Equal(new Version(defaultTsm.CompilerVersion), builder.BuildSettings.CompilerVersion);
                 Assert.Contains(MessageForwarder.GetMessageText(new NoCompilerSpecifiedWarningMessage(defaultTsm.CompilerName + " (" + defaultTsm.CompilerVersion + ")", "VpuB", MessageForwarder.EncodeParameterLinkInfo("entity", vpuB))), test.MessageTexts);
+                Assert.Contains(test.MessageTexts, text => text.StartsWith("Warning SimulatorControl 98.1000.87", StringComparison.Ordinal));
                 Assert.Equal(255, builder.BuildSettings.MessageBufferSize);
                 Assert.True(builder.BuildSettings.EnableMessageService);
                 Assert.True(builder.CodeAnalysisSettings.EnableCodeSizeAnalysis);

@@ -44,6 +44,8 @@ namespace SimulatorControl.Tests
                 Assert.Equal(Osa.Hash(system), system.ConsistencyHash);
                 Assert.False(system.IsChangedExternally);
 
+                system.ExternalVpus[0].StoAreSynchronToOsaFile = false;
+                system.ExternalVpus[0].TrySetDrift(0.75);
                 Osa.Write(system, Osa.Vpu(vpuA.Id, "VpuA", "P1"), Osa.Vpu(kept, "Kept", "Q2"));
                 Osa.WaitFor(() => system.IsChangedExternally);
                 Assert.Null(test.SimulatorControl.RefreshSimulationSystem(system));
@@ -53,6 +55,7 @@ namespace SimulatorControl.Tests
                 Assert.False(vpuB.Built);
                 Assert.Empty(vpuB.VpuPorts);
                 Assert.Equal("Q2", system.ExternalVpus.Single().VpuPorts.Single().Name);
+                Assert.Equal(0.75, system.ExternalVpus.Single().Drift);
                 Assert.False(system.IsChangedExternally);
             }
         }

@@ -62,16 +62,26 @@ namespace SimulatorControl.Tests
             }
         }
 
+        // Run from another working directory: the definition files are found beside the application.
         [Fact]
         public void AtomicComponentTypeIsWrappedInANewComposition()
         {
+            string workingDirectory = Environment.CurrentDirectory;
             using (var test = new TestHost())
             {
                 var type = test.Project.AddNewAtomicSoftwareComponentType("Ctrl");
                 var system = test.Project.AddNewSystemValue();
                 var composition = system.SoftwareArchitecture.AddNewCompositionValue();
                 composition.AddNewSoftwareComponentValueInstance(type);
-                AssertVfbSystem(test, CreateVfbSystem(test, system.SoftwareArchitecture, composition), system, composition, "VfbEcuConfigurationSystem");
+                try
+                {
+                    Environment.CurrentDirectory = Path.GetTempPath();
+                    AssertVfbSystem(test, CreateVfbSystem(test, system.SoftwareArchitecture, composition), system, composition, "VfbEcuConfigurationSystem");
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = workingDirectory;
+                }
             }
         }
 
