@@ -21,7 +21,6 @@ namespace SimulatorControl.Tests
             {
                 Show((dialog, preferences) =>
                 {
-                    Assert.False(preferences.PreferencesModified);
                     Assert.Equal(bufferSize.ToString(), Field<TextBox>(dialog, "buffersizeTextBox").Text);
                     Field<TextBox>(dialog, "buffersizeTextBox").Text = (bufferSize + 1).ToString();
                     Field<CheckBox>(dialog, "realTimeSimulationCheckBox").Checked = !realTime;

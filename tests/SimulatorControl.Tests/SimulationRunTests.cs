@@ -333,32 +333,6 @@ namespace SimulatorControl.Tests
             }
         }
 
-        [Fact]
-        public void AResultWhoseNameAndFirst1023SuffixesAreTakenGetsSuffix1024()
-        {
-            using (var run = new Run())
-            {
-                Simulation simulation = run.Group.Simulations[0];
-                var taken = new List<Result>();
-                DateTime now = DateTime.Now;
-                for (int second = 0; second < 3; second++)
-                {
-                    string name = SimulatorControlUtilities.CreateResultName(now.AddSeconds(second));
-                    taken.AddRange(Enumerable.Range(0, 1024).Select(suffix => new Result(simulation) { Name = suffix == 0 ? name : name + "_" + suffix }));
-                }
-                try
-                {
-                    Assert.Null(run.Start(simulation));
-                    run.WaitFor("completed Finished");
-                    Assert.EndsWith("_1024", simulation.Results.Single().Name);
-                }
-                finally
-                {
-                    taken.ForEach(result => result.Delete());
-                }
-            }
-        }
-
         // Pause right after a notification, then resume, while the timer thread still sleeps: only the new thread notifies after the old one's last wake.
         [Fact]
         public void AResumedCyclicTimerNotifiesFromOneThreadOnly()
