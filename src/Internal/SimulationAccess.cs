@@ -37,7 +37,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
         private static ISimulatorKernel simulatorKernel;
 
         private static readonly object syncObject = new object();
-        private static readonly System.Threading.Mutex mutex1 = new System.Threading.Mutex();
+        private static readonly System.Threading.Mutex shutDownMutex = new System.Threading.Mutex();
 
         private static bool exceptionHandled = false;
 
@@ -177,7 +177,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
             // Serializes shutdowns coming from the user interface and from error handling on other
             // threads. The mutex is released in both branches below. Any new early return must
             // also release it, or the next ShutDown blocks forever.
-            mutex1.WaitOne();
+            shutDownMutex.WaitOne();
             
             if (!isShutDown)
             {
@@ -255,7 +255,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
                         exceptionHandled = false;
                     }
                     
-                    mutex1.ReleaseMutex();                    
+                    shutDownMutex.ReleaseMutex();                    
                 }
             }
             else
@@ -265,7 +265,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
                     exceptionHandled = false;
                 }
                 
-                mutex1.ReleaseMutex();
+                shutDownMutex.ReleaseMutex();
             }
         }
 

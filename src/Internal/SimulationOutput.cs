@@ -118,15 +118,15 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
         /// Callback for simulator text output. It works like Write but has no result, and empty
         /// text is ignored.
         /// </summary>
-        internal static void OnOffSimOutputText(string obj)
+        internal static void OnOffSimOutputText(string text)
         {
             lock (rpOutputWindow)
             {
                 try
                 {
-                    if (!string.IsNullOrEmpty(obj) && rpOutputWindow != null)
+                    if (!string.IsNullOrEmpty(text) && rpOutputWindow != null)
                     {
-                        MainThreadInvoker.Invoke(new VoidVoidDelegate(delegate () { rpOutputWindow.Write(obj); }));
+                        MainThreadInvoker.Invoke(new VoidVoidDelegate(delegate () { rpOutputWindow.Write(text); }));
                     }
                 }
                 catch

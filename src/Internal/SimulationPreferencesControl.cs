@@ -45,8 +45,8 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
       this.simulatorPreferencesBindingSource.DataSource = this;
       this.UpdateControl();
 
-      this.errorProvider1.Clear();
-      this.errorProvider1.UpdateBinding();
+      this.errorProvider.Clear();
+      this.errorProvider.UpdateBinding();
 
       // Binding and UpdateControl above change text box contents. That raises TextChanged, which
       // runs OnValueChanged and sets this flag, so it is cleared only after them.
@@ -338,7 +338,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
       this.rpPreferenceManager.PreferencesModified = true;
     }
 
-    private void groupBox1_Enter(object sender, EventArgs e)
+    private void debugGroupBox_Enter(object sender, EventArgs e)
     {
     }
 
@@ -374,13 +374,13 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			this.mbytesLable = new System.Windows.Forms.Label();
 			this.bufferSizeLable = new System.Windows.Forms.Label();
 			this.DefaultValuesButton = new System.Windows.Forms.Button();
-			this.errorProvider1 = new System.Windows.Forms.ErrorProvider(this.components);
+			this.errorProvider = new System.Windows.Forms.ErrorProvider(this.components);
 			this.numericTextBoxRealTimeAccelerationFactor = new System.Windows.Forms.TextBox();
 			this.numericTextBoxSingleStepTime = new System.Windows.Forms.TextBox();
 			this.realtimeApproximationGroupBox = new System.Windows.Forms.GroupBox();
-			this.labelSingleStepTimeUnit = new System.Windows.Forms.Label();
-			this.labelRealTimeAccelerationFactor = new System.Windows.Forms.Label();
 			this.labelRealTimeAccelerationFactorUnit = new System.Windows.Forms.Label();
+			this.labelRealTimeAccelerationFactor = new System.Windows.Forms.Label();
+			this.labelSingleStepTimeUnit = new System.Windows.Forms.Label();
 			this.labelStepTime = new System.Windows.Forms.Label();
 			this.resultsGroupBox = new System.Windows.Forms.GroupBox();
 			this.stepSettingsGroupBox = new System.Windows.Forms.GroupBox();
@@ -389,7 +389,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			this.tsmGroupBox.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.simulatorPreferencesBindingSource)).BeginInit();
 			this.simulationOptionsGroupBox.SuspendLayout();
-			((System.ComponentModel.ISupportInitialize)(this.errorProvider1)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.errorProvider)).BeginInit();
 			this.realtimeApproximationGroupBox.SuspendLayout();
 			this.resultsGroupBox.SuspendLayout();
 			this.stepSettingsGroupBox.SuspendLayout();
@@ -475,7 +475,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
             | System.Windows.Forms.AnchorStyles.Right)));
 			this.numericTextBoxRealTimePlotterWindow.CausesValidation = false;
 			this.numericTextBoxRealTimePlotterWindow.DataBindings.Add(new System.Windows.Forms.Binding("Text", this.simulatorPreferencesBindingSource, "RealTimePlotterWindow", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
-			this.errorProvider1.SetIconPadding(this.numericTextBoxRealTimePlotterWindow, -18);
+			this.errorProvider.SetIconPadding(this.numericTextBoxRealTimePlotterWindow, -18);
 			this.numericTextBoxRealTimePlotterWindow.Location = new System.Drawing.Point(154, 68);
 			this.numericTextBoxRealTimePlotterWindow.Name = "numericTextBoxRealTimePlotterWindow";
 			this.numericTextBoxRealTimePlotterWindow.Size = new System.Drawing.Size(207, 20);
@@ -530,7 +530,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
             | System.Windows.Forms.AnchorStyles.Right)));
 			this.numberOfOldResultsTextbox.CausesValidation = false;
 			this.numberOfOldResultsTextbox.DataBindings.Add(new System.Windows.Forms.Binding("Text", this.simulatorPreferencesBindingSource, "NumberOfOldResults", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
-			this.errorProvider1.SetIconPadding(this.numberOfOldResultsTextbox, -18);
+			this.errorProvider.SetIconPadding(this.numberOfOldResultsTextbox, -18);
 			this.numberOfOldResultsTextbox.Location = new System.Drawing.Point(154, 68);
 			this.numberOfOldResultsTextbox.Name = "numberOfOldResultsTextbox";
 			this.numberOfOldResultsTextbox.Size = new System.Drawing.Size(207, 20);
@@ -552,7 +552,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
             | System.Windows.Forms.AnchorStyles.Right)));
 			this.buffersizeTextBox.CausesValidation = false;
 			this.buffersizeTextBox.DataBindings.Add(new System.Windows.Forms.Binding("Text", this.simulatorPreferencesBindingSource, "DataLoggerBufferSize", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
-			this.errorProvider1.SetIconPadding(this.buffersizeTextBox, -18);
+			this.errorProvider.SetIconPadding(this.buffersizeTextBox, -18);
 			this.buffersizeTextBox.Location = new System.Drawing.Point(154, 19);
 			this.buffersizeTextBox.Name = "buffersizeTextBox";
 			this.buffersizeTextBox.Size = new System.Drawing.Size(207, 20);
@@ -589,11 +589,11 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			this.DefaultValuesButton.UseVisualStyleBackColor = true;
 			this.DefaultValuesButton.Click += new System.EventHandler(this.DefaultValues_Click);
 			// 
-			// errorProvider1
+			// errorProvider
 			// 
-			this.errorProvider1.BlinkStyle = System.Windows.Forms.ErrorBlinkStyle.NeverBlink;
-			this.errorProvider1.ContainerControl = this;
-			this.errorProvider1.DataSource = this.simulatorPreferencesBindingSource;
+			this.errorProvider.BlinkStyle = System.Windows.Forms.ErrorBlinkStyle.NeverBlink;
+			this.errorProvider.ContainerControl = this;
+			this.errorProvider.DataSource = this.simulatorPreferencesBindingSource;
 			// 
 			// numericTextBoxRealTimeAccelerationFactor
 			// 
@@ -601,7 +601,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
             | System.Windows.Forms.AnchorStyles.Right)));
 			this.numericTextBoxRealTimeAccelerationFactor.CausesValidation = false;
 			this.numericTextBoxRealTimeAccelerationFactor.DataBindings.Add(new System.Windows.Forms.Binding("Text", this.simulatorPreferencesBindingSource, "RealTimeAccelerationFactor", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
-			this.errorProvider1.SetIconPadding(this.numericTextBoxRealTimeAccelerationFactor, -18);
+			this.errorProvider.SetIconPadding(this.numericTextBoxRealTimeAccelerationFactor, -18);
 			this.numericTextBoxRealTimeAccelerationFactor.Location = new System.Drawing.Point(154, 42);
 			this.numericTextBoxRealTimeAccelerationFactor.Name = "numericTextBoxRealTimeAccelerationFactor";
 			this.numericTextBoxRealTimeAccelerationFactor.Size = new System.Drawing.Size(207, 20);
@@ -614,7 +614,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
             | System.Windows.Forms.AnchorStyles.Right)));
 			this.numericTextBoxSingleStepTime.CausesValidation = false;
 			this.numericTextBoxSingleStepTime.DataBindings.Add(new System.Windows.Forms.Binding("Text", this.simulatorPreferencesBindingSource, "SingleStepTime", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
-			this.errorProvider1.SetIconPadding(this.numericTextBoxSingleStepTime, -18);
+			this.errorProvider.SetIconPadding(this.numericTextBoxSingleStepTime, -18);
 			this.numericTextBoxSingleStepTime.Location = new System.Drawing.Point(153, 22);
 			this.numericTextBoxSingleStepTime.Name = "numericTextBoxSingleStepTime";
 			this.numericTextBoxSingleStepTime.Size = new System.Drawing.Size(207, 20);
@@ -625,7 +625,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			// 
 			this.realtimeApproximationGroupBox.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-			this.realtimeApproximationGroupBox.Controls.Add(this.labelSingleStepTimeUnit);
+			this.realtimeApproximationGroupBox.Controls.Add(this.labelRealTimeAccelerationFactorUnit);
 			this.realtimeApproximationGroupBox.Controls.Add(this.numericTextBoxRealTimeAccelerationFactor);
 			this.realtimeApproximationGroupBox.Controls.Add(this.labelRealTimeAccelerationFactor);
 			this.realtimeApproximationGroupBox.Controls.Add(this.realTimeSimulationCheckBox);
@@ -639,16 +639,16 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			this.realtimeApproximationGroupBox.TabStop = false;
 			this.realtimeApproximationGroupBox.Text = "Realtime approximation";
 			// 
-			// labelSingleStepTimeUnit
+			// labelRealTimeAccelerationFactorUnit
 			// 
-			this.labelSingleStepTimeUnit.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right) 
+			this.labelRealTimeAccelerationFactorUnit.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right) 
             | System.Windows.Forms.AnchorStyles.Right)));
-			this.labelSingleStepTimeUnit.AutoSize = true;
-			this.labelSingleStepTimeUnit.Location = new System.Drawing.Point(367, 45);
-			this.labelSingleStepTimeUnit.Name = "labelSingleStepTimeUnit";
-			this.labelSingleStepTimeUnit.Size = new System.Drawing.Size(12, 13);
-			this.labelSingleStepTimeUnit.TabIndex = 8;
-			this.labelSingleStepTimeUnit.Text = "s";
+			this.labelRealTimeAccelerationFactorUnit.AutoSize = true;
+			this.labelRealTimeAccelerationFactorUnit.Location = new System.Drawing.Point(367, 45);
+			this.labelRealTimeAccelerationFactorUnit.Name = "labelRealTimeAccelerationFactorUnit";
+			this.labelRealTimeAccelerationFactorUnit.Size = new System.Drawing.Size(12, 13);
+			this.labelRealTimeAccelerationFactorUnit.TabIndex = 8;
+			this.labelRealTimeAccelerationFactorUnit.Text = "s";
 			// 
 			// labelRealTimeAccelerationFactor
 			// 
@@ -659,15 +659,15 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			this.labelRealTimeAccelerationFactor.TabIndex = 5;
 			this.labelRealTimeAccelerationFactor.Text = "Re&al time acceleration factor:";
 			// 
-			// labelRealTimeAccelerationFactorUnit
+			// labelSingleStepTimeUnit
 			// 
-			this.labelRealTimeAccelerationFactorUnit.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-			this.labelRealTimeAccelerationFactorUnit.AutoSize = true;
-			this.labelRealTimeAccelerationFactorUnit.Location = new System.Drawing.Point(367, 25);
-			this.labelRealTimeAccelerationFactorUnit.Name = "labelRealTimeAccelerationFactorUnit";
-			this.labelRealTimeAccelerationFactorUnit.Size = new System.Drawing.Size(12, 13);
-			this.labelRealTimeAccelerationFactorUnit.TabIndex = 7;
-			this.labelRealTimeAccelerationFactorUnit.Text = "s";
+			this.labelSingleStepTimeUnit.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+			this.labelSingleStepTimeUnit.AutoSize = true;
+			this.labelSingleStepTimeUnit.Location = new System.Drawing.Point(367, 25);
+			this.labelSingleStepTimeUnit.Name = "labelSingleStepTimeUnit";
+			this.labelSingleStepTimeUnit.Size = new System.Drawing.Size(12, 13);
+			this.labelSingleStepTimeUnit.TabIndex = 7;
+			this.labelSingleStepTimeUnit.Text = "s";
 			// 
 			// labelStepTime
 			// 
@@ -700,7 +700,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			this.stepSettingsGroupBox.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
 			this.stepSettingsGroupBox.Controls.Add(this.numericTextBoxSingleStepTime);
-			this.stepSettingsGroupBox.Controls.Add(this.labelRealTimeAccelerationFactorUnit);
+			this.stepSettingsGroupBox.Controls.Add(this.labelSingleStepTimeUnit);
 			this.stepSettingsGroupBox.Controls.Add(this.labelStepTime);
 			this.stepSettingsGroupBox.Location = new System.Drawing.Point(24, 217);
 			this.stepSettingsGroupBox.Name = "stepSettingsGroupBox";
@@ -720,7 +720,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			this.debugGroupBox.TabIndex = 11;
 			this.debugGroupBox.TabStop = false;
 			this.debugGroupBox.Text = "Debugging";
-			this.debugGroupBox.Enter += new System.EventHandler(this.groupBox1_Enter);
+			this.debugGroupBox.Enter += new System.EventHandler(this.debugGroupBox_Enter);
 			// 
 			// attachDebuggerCheckBox
 			// 
@@ -752,7 +752,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
 			((System.ComponentModel.ISupportInitialize)(this.simulatorPreferencesBindingSource)).EndInit();
 			this.simulationOptionsGroupBox.ResumeLayout(false);
 			this.simulationOptionsGroupBox.PerformLayout();
-			((System.ComponentModel.ISupportInitialize)(this.errorProvider1)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.errorProvider)).EndInit();
 			this.realtimeApproximationGroupBox.ResumeLayout(false);
 			this.realtimeApproximationGroupBox.PerformLayout();
 			this.resultsGroupBox.ResumeLayout(false);
@@ -789,7 +789,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
     private System.Windows.Forms.Label bufferSizeLable;
     private System.Windows.Forms.Label mbytesLable;
     private System.Windows.Forms.BindingSource simulatorPreferencesBindingSource;
-    private System.Windows.Forms.ErrorProvider errorProvider1;
+    private System.Windows.Forms.ErrorProvider errorProvider;
     private System.Windows.Forms.TextBox buffersizeTextBox;
     private System.Windows.Forms.TextBox numberOfOldResultsTextbox;
     private System.Windows.Forms.Label automaticCleanupLabel;
@@ -803,8 +803,8 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
     private System.Windows.Forms.TextBox textBoxDefaultCompilerName;
     private GroupBox resultsGroupBox;
     private GroupBox realtimeApproximationGroupBox;
-    private Label labelSingleStepTimeUnit;
     private Label labelRealTimeAccelerationFactorUnit;
+    private Label labelSingleStepTimeUnit;
     private TextBox numericTextBoxRealTimeAccelerationFactor;
     private Label labelRealTimeAccelerationFactor;
     private Label labelStepTime;

@@ -425,10 +425,10 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal {
             var result = FindResult(resultStoreId);
             if(result != null) {
                 // Delete the result using the main component thread.
-                EntityDeleter d = entity => entity.Delete();
+                EntityDeleter deleteEntity = entity => entity.Delete();
                 // The store deletion event may arrive on a different thread, while entities must
                 // be changed in the main thread context.
-                MainThreadInvoker.Invoke(d, result);
+                MainThreadInvoker.Invoke(deleteEntity, result);
             }
         }
 

@@ -97,11 +97,11 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Messages
       torneTec.SystemDesk.Entities.EntityFoundation.Core.BaseElement result = null;
       // Only ValueElement is looked up for now; more entity types can be added here and are tried
       // in order until one resolves.
-      Type[] typeArray = new Type[]
+      Type[] entityTypes = new Type[]
             {
                 typeof(torneTec.SystemDesk.Entities.EntityFoundation.TypedElements.ValueElement)
             };
-      foreach (var type in typeArray)
+      foreach (var type in entityTypes)
       {
         try
         {

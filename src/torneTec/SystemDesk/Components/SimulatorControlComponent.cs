@@ -434,7 +434,7 @@ namespace torneTec.SystemDesk.Components
                 {
                     this.vpuEntity = contextObject as Vpu;
 
-                    bool flag = false;
+                    bool isBuildEnabled = false;
                     // The Vpu branch dereferences vpuEntity before its null test below; the later
                     // null test only guards the build-enablement condition. Items are added only
                     // when the VPU is not under a result node, so result copies get no build or
@@ -457,11 +457,11 @@ namespace torneTec.SystemDesk.Components
                             if (!((SimulationSystem)vpuEntity.Owner).Experiment().IsBuildProcessRunning
                                 && !((SimulationSystem)vpuEntity.Owner).Experiment().IsSimulationRunning)
                             {
-                                flag = true;
+                                isBuildEnabled = true;
                             }
                         }
 
-                        this.buildVpuContextGuiCommand.Enabled = flag;
+                        this.buildVpuContextGuiCommand.Enabled = isBuildEnabled;
                         contextMenuItems.CreateOrGetStandardMenuItem("BuildVpuContextMenuItem",
                                                                               ContextMenuHelperEnums.StandardEntryOrder.Properties,
                                                                               this.buildVpuContextGuiCommand);
