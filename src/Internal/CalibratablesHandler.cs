@@ -205,9 +205,8 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
                   poolCalibratable.PhysicalValues = arrayConstantValue;
 
                   double[] portcalibratableValues = ((IArrayCalibratable)portCalibratable).PhysicalValues;
-                  foreach (double doubleValueElement in portcalibratableValues)
+                  foreach (double value in portcalibratableValues)
                   {
-                    double value = doubleValueElement;
                     ArrayConstantValuePortion portion = arrayConstantValue.AddNewArrayConstantValuePortion();
                     portion.PortionValue = new ConstantValue("ConstantValue", portion)
                     {

@@ -331,8 +331,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
                     {
                         foreach (var builtVpu in builtVpus)
                         {
-                            Guid vpuId = vpu.Id;
-                            if (vpuId.Equals(builtVpu.Id))
+                            if (vpu.Id.Equals(builtVpu.Id))
                             {
                                 vpu.ClearVpuPorts();
                                 foreach (var builtVpuPort in builtVpu.VpuPorts)
@@ -476,7 +475,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
             if (!simulationSystem.IsChangedExternally)
             {
                 // no consistency check is needed if SimulationSystem wrapper is still not changed externally.
-                if (simulationSystem.Vpus.Any(new Func<Vpu, bool>(BuiltVpuExists)) || simulationSystem.ExternalVpus.Count > 0)
+                if (simulationSystem.Vpus.Any(BuiltVpuExists) || simulationSystem.ExternalVpus.Count > 0)
                 {
                     // The model holds built data, so a file that has gone missing means that data
                     // is stale.

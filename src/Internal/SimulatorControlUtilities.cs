@@ -837,10 +837,10 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Internal
                 if (generatedSimVariables.ContainsKey(modifiedSimulationVariableGuid)) {
                   Guid stimVariableGuid = generatedSimVariables[modifiedSimulationVariableGuid];
                   if ((stimVariableGuid != Guid.Empty) && (simulatorControlPart.RpPool != null)) {
-                    object foundEntity = simulatorControlPart.RpPool.GetObject<StimulusVariable>(stimVariableGuid, true);
+                    StimulusVariable foundEntity = simulatorControlPart.RpPool.GetObject<StimulusVariable>(stimVariableGuid, true);
 
                     if (foundEntity != null) {
-                      foundSimulationVariable = foundEntity as StimulusVariable;
+                      foundSimulationVariable = foundEntity;
                     }
                   }
                 }

@@ -120,8 +120,7 @@ namespace torneTec.SystemDesk.Components.SimulatorControl.Messages
 
     private static torneTec.SystemDesk.Entities.EntityFoundation.Core.BaseElement GetEntityFromGuid(Type entityType, Guid objectId)
     {
-      BaseElement objectFromId = torneTec.SystemDesk.Entities.EntityFoundation.Core.BaseElement.GetObject(entityType, objectId);
-      return objectFromId;
+      return torneTec.SystemDesk.Entities.EntityFoundation.Core.BaseElement.GetObject(entityType, objectId);
     }
 
     public string Submit(MessageContextKind messageContextKind)
